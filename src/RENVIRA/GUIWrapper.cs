@@ -187,7 +187,7 @@ namespace RENVIRA
 				if (coreState[0] && GUILayout.Button("Pro", WELVANOConfig.GetSuitableOption(0.25f, 0.4f)))
 				{
 					//create a pro file in native data folder
-					File.Create(WELVANOConfig.ProfileDataPath+"/pro");
+					File.Create(WELVANOConfig.ProfileDataPath+"/pro").Close();
 					StartCoroutine(SwitchRecording(coreState[1]));
 					_coreGUIShow = false;
 				}
