@@ -136,9 +136,10 @@ public class SessionTests : IClassFixture<ServerStandIn>
 		var data = Uploaded(output);
 		Assert.StartsWith("== WELVANOData.txt\nconfig ServerName=WELVANO stand-in\nconfig UploadPort=8081\nserver 127.0.0.1\nframe ", data);
 		foreach (var line in new[] { "push Game.Update\nvalue score INT ", "value frameTime FLOAT 0.", "value evenFrame BOOL true\nvector position ",
-			".0 1.0 2.0\npop Game.Update\n", "level 2\n", "log Log Level 2 loaded\n", "register Time.deltaTime FLOAT 0.0" })
+			".0 1.0 2.0\npop Game.Update\n", "value level2Score INT ", "level 2\n", "log Log Level 2 loaded\n", "register Time.deltaTime FLOAT 0.0" })
 			Assert.Contains(line, data);
 		Assert.True(Regex.Matches(data, "register game.score INT").Count > 5);
+		Assert.DoesNotContain("value  INT", data);
 		Assert.False(Directory.Exists(folder + "/PersistentData/WELVANO/ProfileData"));
 	}
 
