@@ -112,7 +112,7 @@ public class SessionTests : IClassFixture<ServerStandIn>
 		Run("Done\nContinue\nStart\nwait 1\nquit\n", folder);
 		Assert.Equal(2, Regex.Matches(DataFile(folder), "server 127.0.0.1").Count);
 		Run(Record + "quit\n", folder);
-		Assert.Equal(1, Regex.Matches(DataFile(folder), "server 127.0.0.1").Count);
+		Assert.Single(Regex.Matches(DataFile(folder), "server 127.0.0.1"));
 	}
 
 	[Fact]
