@@ -61,8 +61,7 @@ namespace RENVIRA
 			luaService.SwitchRecording();
 
 			// Pack data for save to share folder
-			bool[] tmp = luaService.GetCoreState();
-			if (tmp[0] == false)
+			if (!luaService.GetCoreState()[0])
 			{
 				yield return new WaitForSeconds(2.0f);
 				WELVANOUtils.Pack();
