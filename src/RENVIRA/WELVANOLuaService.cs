@@ -96,8 +96,8 @@ namespace RENVIRA
 
 		public bool[] GetCoreState()
 		{
-			var tmp = WelvanoLuaManager.LuaFunc["BehaviourGetState"].Call();
-			return new bool[]{bool.Parse(tmp[0].ToString()), bool.Parse(tmp[1].ToString()), bool.Parse(tmp[2].ToString()), bool.Parse(tmp[3].ToString()), bool.Parse(tmp[4].ToString()), bool.Parse(tmp[5].ToString())};
+			var states = WelvanoLuaManager.LuaFunc["BehaviourGetState"].Call();
+			return new bool[]{bool.Parse(states[0].ToString()), bool.Parse(states[1].ToString()), bool.Parse(states[2].ToString()), bool.Parse(states[3].ToString()), bool.Parse(states[4].ToString()), bool.Parse(states[5].ToString())};
 		}
 
 		public void SetCoreState(int id, bool state)
